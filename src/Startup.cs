@@ -4,11 +4,11 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.SpaServices.Webpack;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using GALBENO.API.Identity.Client.NetCore;
-using GALBENO.API.Subscriptions.Client.NetCore;
-using GALBENO.Signup.Core.Domain;
-using GALBENO.Signup.Core.Services;
-using GALBENO.Signup.Core.Repositories;
+using BH.API.Identity.Client.NetCore;
+using BH.API.Subscriptions.Client.NetCore;
+using BH.Signup.Core.Domain;
+using BH.Signup.Core.Services;
+using BH.Signup.Core.Repositories;
 using Microsoft.Extensions.Logging;
 
 namespace signup.pelneno.com
@@ -34,7 +34,7 @@ namespace signup.pelneno.com
         // This method gets called by the runtime. Use this method to add services to the container.
         public void ConfigureServices(IServiceCollection services)
         {
-            services.AddMvc();
+            services.AddMvc(options => options.EnableEndpointRouting = false);
             services.AddOptions();
             services.Configure<IdentityProxySettings>(Configuration.GetSection("IdentityProxySettings"));
             services.Configure<SubscriptionProxySettings>(Configuration.GetSection("SubscriptionProxySettings"));
@@ -50,9 +50,6 @@ namespace signup.pelneno.com
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
         public void Configure(IApplicationBuilder app, IHostingEnvironment env, ILoggerFactory loggerFactory)
         {
-            loggerFactory.AddConsole(Configuration.GetSection("Logging"));
-            loggerFactory.AddDebug();
-
             // Webpack builds assets on request only in Development; other environments serve
             // prebuilt files through UseStaticFiles.
             if (env.IsDevelopment())
@@ -74,7 +71,7 @@ namespace signup.pelneno.com
                 routes.MapRoute(
                     name: "router-nat-and-group",
                     template: "{NatMap}/group/{GroupMap}",
-                    defaults: new { Controller = "Router", Action = "Home" }
+                    defaults: new { Controller = "Home", Action = "Router" }
                 );
 
                 // Four literal segments (group, user) keep this template apart from the
@@ -83,11 +80,11 @@ namespace signup.pelneno.com
                 routes.MapRoute(
                     name: "router-nat-and-group-and-user",
                     template: "{NatMap}/group/{GroupMap}/{UserType}/user/{UserID}",
-                    defaults: new { Controller = "Router", Action = "Home" }
+                    defaults: new { Controller = "Home", Action = "Router" }
                 );
 
                 // The trailing "form/{FormTemplateID}" segments send a URL to Home/Index instead
-                // of the Router controller; without them the same prefix would match a router
+                // of the Router action; without them the same prefix would match a router
                 // route.
                 routes.MapRoute(
                   name: "index-nat-and-group",
