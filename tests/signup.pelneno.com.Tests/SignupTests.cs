@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.AspNetCore.WebUtilities;
-using System;
 using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
 using System.Net;

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
-using signup.pelneno.com;
 using System;
 using System.IdentityModel.Tokens.Jwt;
 using System.IO;
