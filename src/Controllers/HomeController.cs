@@ -192,7 +192,7 @@ namespace Signup.Pelneno.Com.Controllers
                 //Log the error if there is one.
                 if (errorModel.LogError == true)
                 {
-                    await LogService.Log(new LogRequest() { Comment = errorModel.ErrorMessage, Exception = null, Method = this.GetType().GetMethod("Router"), Path = HttpContext.Request.Path, UserID = 0 });
+                    await LogService.Log(new LogRequest() { Comment = errorModel.ErrorMessage, Exception = null, Method = this.GetType().GetMethod("Index"), Path = HttpContext.Request.Path, UserID = 0 });
                 }
 
                 //Send the request to a single error page which can handle all errors.
